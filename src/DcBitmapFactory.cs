@@ -81,7 +81,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             {
                 return null;
             }
-            return new BitmapImage(file);
+            return new BitmapImage(file, decodePixelWidth, decodePixelHeight);
         }
         /// <summary>
         /// Creates a blank bitmap. Formats not handled by GetPixelFormat throw inside the try, so
@@ -496,7 +496,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 inBmp.CopyPixels(new System.Windows.Int32Rect(sourceRect.X, sourceRect.Y, sourceRect.Width, sourceRect.Height),
                 pixels,
                 stride,
-                0);
+                offset);
             }
             /// <summary>
             /// Converts on the fly when the requested format differs from the stored one. The
