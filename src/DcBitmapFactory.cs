@@ -607,9 +607,22 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 return BitmapFrame.Create(b);
             }
 
+            /// <summary>
+            /// Draws the src area of image into the target area of this image, over what was there.
+            /// Like WritePixels it needs an unfrozen image; pixels outside target keep their values.
+            /// </summary>
             public void Render(IBitmapImage image, DcRectangle target, DcRectangle src)
             {
-                throw new NotImplementedException();
+                BitmapFrame frame = Draw(this.PixelWidth, this.PixelHeight, BitmapScalingMode.Unspecified,
+                    new ImageDrawing(this.bmp, new Rect(0, 0, this.PixelWidth, this.PixelHeight)),
+                    new ImageDrawing(
+                        new CroppedBitmap(image.Bitmap, new System.Windows.Int32Rect(src.X, src.Y, src.Width, src.Height)),
+                        new Rect(target.X, target.Y, target.Width, target.Height)));
+                FormatConvertedBitmap converted = new FormatConvertedBitmap(frame, this.bmp.Format, this.bmp.Palette, 0);
+                int stride = (target.Width * this.bmp.Format.BitsPerPixel + 7) / 8;
+                byte[] pixels = new byte[stride * target.Height];
+                this.CopyPixels(converted, target, pixels, stride, 0);
+                this.WritePixels(target, pixels, stride);
             }
 
             public void Freeze()
