@@ -16,8 +16,8 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     {
         /// <summary>
         /// Decodes the first frame of the stream. Any failure other than running out of memory
-        /// returns null. Running out of memory triggers a full collection and one more attempt, and
-        /// exceptions from that attempt propagate.
+        /// returns null. Running out of memory rewinds the stream and triggers a full collection and
+        /// one more attempt, and exceptions from that attempt propagate.
         /// </summary>
         public static IBitmapImage CreateBitmap(Stream stream)
         {
@@ -27,6 +27,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             }
             catch (OutOfMemoryException)
             {
+                stream.Position = 0;
                 // Collecting, waiting for finalizers and collecting again also reclaims objects
                 // that were released by finalizers, before the second attempt.
                 System.GC.Collect();
@@ -153,7 +154,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         #region BitmapImage
         /// <summary>
         /// The pixels live in innerBitmap on the decode-size path and in bmp on every other path.
-        /// Bitmap prefers innerBitmap, while pixel access and format members read bmp.
+        /// Bitmap prefers innerBitmap; reading members go through Bitmap, writing members use bmp.
         /// </summary>
         class BitmapImage : IBitmapImage
         {
@@ -291,7 +292,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             /// </summary>
             public BitmapImage(BitmapImage bmpImage)
             {
-                this.bmp = bmpImage.bmp.Clone();
+                this.bmp = new WriteableBitmap(bmpImage.Bitmap);
                 this.bmp.Freeze();
             }
 
@@ -350,8 +351,8 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 get
                 {
                     // WPF formats with no entry, such as Pbgra32, are reported as DontCare.
-                    if (formats.ContainsKey(this.bmp.Format))
-                        return formats[this.bmp.Format];
+                    if (formats.ContainsKey(this.Bitmap.Format))
+                        return formats[this.Bitmap.Format];
                     else
                         return DcPixelFormats.DontCare;
                 }
@@ -478,7 +479,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                     BitmapImage bmpImage = new BitmapImage();
                     FormatConvertedBitmap formatImage = new FormatConvertedBitmap();
                     formatImage.BeginInit();
-                    formatImage.Source = this.bmp;
+                    formatImage.Source = this.Bitmap;
                     formatImage.DestinationFormat = GetPixelFormat(pixelFormat);
                     formatImage.EndInit();
                     formatImage.Freeze();
@@ -509,7 +510,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 {
                     FormatConvertedBitmap formatBmp = new FormatConvertedBitmap();
                     formatBmp.BeginInit();
-                    formatBmp.Source = this.bmp;
+                    formatBmp.Source = this.Bitmap;
                     formatBmp.DestinationFormat = GetPixelFormat(pixelFormat);
                     formatBmp.EndInit();
 
@@ -517,7 +518,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 }
                 else
                 {
-                    this.CopyPixels(this.bmp, sourceRect, pixels, stride, offset);
+                    this.CopyPixels(this.Bitmap, sourceRect, pixels, stride, offset);
                 }
             }
 
@@ -528,11 +529,11 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             private bool ShouldConvert(DcPixelFormats pixelFormat)
             {
                 PixelFormat format = GetPixelFormat(pixelFormat);
-                if (format == this.bmp.Format) return false;
+                if (format == this.Bitmap.Format) return false;
 
-                if (this.bmp.Format == PixelFormats.BlackWhite && pixelFormat == DcPixelFormats.Format1bppIndexed) return false;
+                if (this.Bitmap.Format == PixelFormats.BlackWhite && pixelFormat == DcPixelFormats.Format1bppIndexed) return false;
 
-                if (this.bmp.Format == PixelFormats.Gray8 && pixelFormat == DcPixelFormats.Format8bppIndexed) return false;
+                if (this.Bitmap.Format == PixelFormats.Gray8 && pixelFormat == DcPixelFormats.Format8bppIndexed) return false;
                 return true;
             }
 
@@ -556,13 +557,13 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 {
                     FormatConvertedBitmap formatBmp = new FormatConvertedBitmap();
                     formatBmp.BeginInit();
-                    formatBmp.Source = this.bmp;
+                    formatBmp.Source = this.Bitmap;
                     formatBmp.DestinationFormat = GetPixelFormat(pixelFormat);
                     formatBmp.EndInit();
                     this.CopyPixels(formatBmp, sourceRect, pixels, bufferSize, stride);
                 }
                 else
-                    this.CopyPixels(this.bmp, sourceRect, pixels, bufferSize, stride);
+                    this.CopyPixels(this.Bitmap, sourceRect, pixels, bufferSize, stride);
             }
 
             /// <summary>
@@ -573,7 +574,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             {
                 BitmapImage image = new BitmapImage();
                 var frame =
-                    BitmapFrame.Create(new TransformedBitmap(bmp, new ScaleTransform((float)width / bmp.PixelWidth, (float)height / this.bmp.PixelHeight)));
+                    BitmapFrame.Create(new TransformedBitmap(this.Bitmap, new ScaleTransform((float)width / this.Bitmap.PixelWidth, (float)height / this.Bitmap.PixelHeight)));
                 frame.Freeze();
 
                 image.bmp =
