@@ -92,7 +92,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         {
             try
             {
-                return global::Mivolix.DocumentCaptureCore.ImagingCore.DcBitmapFactory.BitmapImage.Create(
+                return BitmapImage.Create(
                      pixelWidth,
                      pixelHeight,
                      dpiX,
@@ -109,7 +109,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             {
                 return null;
             }
-            return global::Mivolix.DocumentCaptureCore.ImagingCore.DcBitmapFactory.BitmapImage.Create(
+            return BitmapImage.Create(
                      pixelWidth,
                      pixelHeight,
                      dpiX,
@@ -221,7 +221,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             {
                 // OnLoad decodes everything now, so the caller may close the stream once
                 // construction returns.
-                var decoder = global::System.Windows.Media.Imaging.BitmapDecoder.Create(stream, 
+                var decoder = BitmapDecoder.Create(stream, 
                     BitmapCreateOptions.PreservePixelFormat, 
                     BitmapCacheOption.OnLoad);
                 // Only frame 0 is kept and no path is stored, so SelectActiveFrame cannot switch
@@ -236,13 +236,13 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 // decoded fully at once.
                 if(IsTiffFile(fileName))
                 {
-                    decoder = global::System.Windows.Media.Imaging.BitmapDecoder.Create(new Uri(fileName),
+                    decoder = BitmapDecoder.Create(new Uri(fileName),
                         BitmapCreateOptions.PreservePixelFormat,
                         BitmapCacheOption.Default);
                 }
                 else
                 {
-                    decoder = global::System.Windows.Media.Imaging.BitmapDecoder.Create(new Uri(fileName),
+                    decoder = BitmapDecoder.Create(new Uri(fileName),
                         BitmapCreateOptions.PreservePixelFormat,
                         BitmapCacheOption.OnLoad);
                 }
@@ -429,7 +429,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                         {
                             try
                             {
-                                var decoder = global::System.Windows.Media.Imaging.BitmapDecoder.Create(new Uri(this.originalFileName),
+                                var decoder = BitmapDecoder.Create(new Uri(this.originalFileName),
                                          BitmapCreateOptions.PreservePixelFormat,
                                          BitmapCacheOption.Default);
                                 this.bmp = new WriteableBitmap(decoder.Frames[frameIndex]);
@@ -577,10 +577,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                     BitmapFrame.Create(new TransformedBitmap(this.Bitmap, new ScaleTransform((float)width / this.Bitmap.PixelWidth, (float)height / this.Bitmap.PixelHeight)));
                 frame.Freeze();
 
-                image.bmp =
-                    new WriteableBitmap(
-                // Source
-                frame);
+                image.bmp = new WriteableBitmap(frame);
                 image.bmp.Freeze();
                 return image;
             }
