@@ -7,7 +7,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     /// </summary>
     public struct DcPoint
     {
-        static DcPoint szEmpty;
+        static DcPoint ptEmpty;
 
         public DcPoint(int x, int y) : this()
         {
@@ -23,7 +23,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         {
             get
             {
-                return szEmpty;
+                return ptEmpty;
             }
         }
 
@@ -33,11 +33,11 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         /// </summary>
         public override bool Equals(object obj)
         {
-            bool flag = obj is DcPoint;
-            DcPoint szf = (flag) ? (DcPoint)obj : new DcPoint();
-            if (flag)
+            bool isSameType = obj is DcPoint;
+            DcPoint other = (isSameType) ? (DcPoint)obj : new DcPoint();
+            if (isSameType)
             {
-                return ((szf.X == this.X) && (szf.Y == this.Y));
+                return ((other.X == this.X) && (other.Y == this.Y));
             }
             return base.Equals(obj);
         }

@@ -7,7 +7,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     /// </summary>
     public struct DcPointF
     {
-        static DcPointF szEmpty;
+        static DcPointF ptEmpty;
 
         public DcPointF(double x, double y) : this()
         {
@@ -23,7 +23,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         {
             get
             {
-                return szEmpty;
+                return ptEmpty;
             }
         }
 
@@ -33,11 +33,11 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         /// </summary>
         public override bool Equals(object obj)
         {
-            bool flag = obj is DcPointF;
-            DcPointF szf = (flag) ? (DcPointF)obj : new DcPointF();
-            if (flag)
+            bool isSameType = obj is DcPointF;
+            DcPointF other = (isSameType) ? (DcPointF)obj : new DcPointF();
+            if (isSameType)
             {
-                return ((szf.X == this.X) && (szf.Y == this.Y));
+                return ((other.X == this.X) && (other.Y == this.Y));
             }
             return base.Equals(obj);
         }

@@ -11,9 +11,9 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
 
         public override bool Equals(object obj)
         {
-            bool flag = obj is DcSize;
-            DcSize szf = (flag) ? (DcSize)obj : new DcSize();
-            return (flag && (szf.Width == this.Width) && (szf.Height == this.Height));
+            bool isSameType = obj is DcSize;
+            DcSize other = (isSameType) ? (DcSize)obj : new DcSize();
+            return (isSameType && (other.Width == this.Width) && (other.Height == this.Height));
         }
 
         public override int GetHashCode()

@@ -34,11 +34,11 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         /// </summary>
         public override bool Equals(object obj)
         {
-            bool flag = obj is DcSizeF;
-            DcSizeF szf = (flag) ? (DcSizeF)obj : new DcSizeF();
-            if (flag)
+            bool isSameType = obj is DcSizeF;
+            DcSizeF other = (isSameType) ? (DcSizeF)obj : new DcSizeF();
+            if (isSameType)
             {
-                return ((szf.Width == this.Width) && (szf.Height == this.Height));
+                return ((other.Width == this.Width) && (other.Height == this.Height));
             }
             return base.Equals(obj);
         }
